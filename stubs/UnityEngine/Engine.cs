@@ -90,8 +90,7 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width, height;
-        public static void SetResolution(int width, int height, bool fullscreen) => (Screen.width, Screen.height) = (width, height);
+        public static void SetResolution(int width, int height, bool fullscreen) { }
     }
 
     public static class Application
