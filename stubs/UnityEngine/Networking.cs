@@ -9,7 +9,7 @@ namespace UnityEngine.Networking
 {
     public class UnityWebRequest
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+        public enum Result { InProgress, Success, ConnectionError, ProtocolError }
 
         private static readonly HttpClient client = new HttpClient();
         private readonly string url;
@@ -32,10 +32,6 @@ namespace UnityEngine.Networking
                 using HttpResponseMessage answer = await client.SendAsync(new HttpRequestMessage(new HttpMethod(method), url));
                 await File.WriteAllBytesAsync(downloadHandler.path, await answer.Content.ReadAsByteArrayAsync());
                 result = answer.IsSuccessStatusCode ? Result.Success : Result.ProtocolError;
-            }
-            catch (IOException)
-            {
-                result = Result.DataProcessingError;
             }
             catch (Exception)
             {
