@@ -173,7 +173,7 @@ public class RMLauncher : MonoBehaviour
                 if (New_Download.result == UnityWebRequest.Result.Success)
                 {
                     ZipFile.ExtractToDirectory(Launcher_Path + "/VelraRix/RMLauncher/VelraRix-Test.zip",Launcher_Path + "/VelraRix/RMLauncher");
-                    ZipFile.ExtractToDirectory(Launcher_Path + "/VelraRix/RMLauncher/VelraRix-Test/UnityDll.zip", Launcher_Path + "/VelraRix/RMLauncher");
+                    ZipFile.ExtractToDirectory(Launcher_Path + "/VelraRix/RMLauncher/VelraRix-Test/UnityDll.zip", Launcher_Path + "/VelraRix/RMLauncher/VelraRix-Test");
                     ZipFile.ExtractToDirectory(Launcher_Path + "/VelraRix/RMLauncher/VelraRix-Test/RMLauncher_Data/sharedassets0.assets.resS.zip", Launcher_Path + "/VelraRix/RMLauncher/VelraRix-Test/RMLauncher_Data");
                     Kb.text = "Current Version";
                     _player.New_Launcher = false;

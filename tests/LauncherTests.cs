@@ -157,7 +157,7 @@ public class LauncherTests : IDisposable
         Scene scene = StartServed("1.1");
         Assert.False(File.Exists(Install + "/old.txt"));
         Assert.Equal("bat", File.ReadAllText(Install + "/RMLauncher.bat"));
-        Assert.Equal("dll", File.ReadAllText(Folder + "/UnityPlayer.dll"));
+        Assert.Equal("dll", File.ReadAllText(Install + "/UnityPlayer.dll"));
         Assert.Equal("resS", File.ReadAllText(Install + "/RMLauncher_Data/sharedassets0.assets.resS"));
         Assert.False(SaveSystem.LoadPlayer().New_Launcher);
         Assert.Equal("Current Version", scene.Launcher.Kb.text);
