@@ -50,7 +50,7 @@ public class RMLauncher : MonoBehaviour
         }
         else
         {
-            if (File.Exists(Launcher_Path + "/VelraRix/temp"))
+            if (Directory.Exists(Launcher_Path + "/VelraRix/temp/VelraRix-Test"))
             {
                 File.Delete(Launcher_Path + "/VelraRix/temp/VelraRix-Test.zip");
                 Directory.Delete(Launcher_Path + "/VelraRix/temp/VelraRix-Test",true);

@@ -161,5 +161,7 @@ public class LauncherTests : IDisposable
         Assert.Equal("resS", File.ReadAllText(Install + "/RMLauncher_Data/sharedassets0.assets.resS"));
         Assert.False(SaveSystem.LoadPlayer().New_Launcher);
         Assert.Equal("Current Version", scene.Launcher.Kb.text);
+        StartServed("1.1").Press("DownloadNewVersion");
+        Assert.True(SaveSystem.LoadPlayer().New_Launcher);
     }
 }
