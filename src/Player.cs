@@ -9,6 +9,7 @@ public class Player : MonoBehaviour
     void Start()
     {
         _launcher = Target.GetComponent<RMLauncher>();
+        SaveSystem.Launcher_Path = _launcher.Launcher_Path;
         if (!System.IO.File.Exists(_launcher.Launcher_Path + "/VelraRix/rzz/player.rzz"))
         {
             System.IO.Directory.CreateDirectory(_launcher.Launcher_Path + "/VelraRix/rzz");

@@ -41,9 +41,10 @@ public class PlayerData
 }
 public class SaveSystem
 {
+    public static string Launcher_Path = "C:/Users/Public";
     public static void SavePlayer(Player player)
     {
-        string path = "C:/Users/Public/VelraRix/rzz/player.rzz";
+        string path = Launcher_Path + "/VelraRix/rzz/player.rzz";
         FileStream stream = new FileStream(path, FileMode.Create);
         PlayerData data = new PlayerData(player);
         BinaryWriter writer = new BinaryWriter(stream);
@@ -53,7 +54,7 @@ public class SaveSystem
     }
     public static PlayerData LoadPlayer()
     {
-        string path = "C:/Users/Public/VelraRix/rzz/player.rzz";
+        string path = Launcher_Path + "/VelraRix/rzz/player.rzz";
         if (File.Exists(path))
         {
             FileStream stream = new FileStream(path,FileMode.Open);

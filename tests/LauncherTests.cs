@@ -80,12 +80,12 @@ public class LauncherTests : IDisposable
     [Fact]
     public void FirstStartSavesTheInspectorVersionAndLaterStartsLoadIt()
     {
-        Start("Version_Launcher=1.0");
+        Start("Version_Launcher=1.0", "Launcher_Path=Games");
         PlayerData saved = SaveSystem.LoadPlayer();
         Assert.Equal("1.0", saved.Version_Launcher);
         Assert.False(saved.New_Launcher);
 
-        Scene second = Start("Version_Launcher=2.0");
+        Scene second = Start("Version_Launcher=2.0", "Launcher_Path=Games");
         Assert.Equal("1.0", second.Launcher.Launcher_Version.text);
         Assert.Equal("Current Version", second.Launcher.Kb.text);
     }
