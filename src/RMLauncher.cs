@@ -33,7 +33,7 @@ public class RMLauncher : MonoBehaviour
     public string Social_2;
     public string Social_3;
 
-    void Start()
+    void Awake()
     {
        Kb.text = "Current Version";
        Screen.SetResolution(1920, 1080, false);

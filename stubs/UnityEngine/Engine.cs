@@ -105,7 +105,7 @@ namespace UnityEngine
         public static void LogException(Exception exception) => Console.WriteLine(exception.GetType().Name + ": " + exception.Message);
     }
 
-    // Il ciclo dei frame di Unity: Start in ordine, poi a ogni frame Update e le coroutine pronte.
+    // Il ciclo dei frame di Unity: Awake e Start in ordine, poi a ogni frame Update e le coroutine pronte.
     public static class Engine
     {
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
@@ -125,6 +125,7 @@ namespace UnityEngine
         // Esegue i frame finché resta una coroutine; false quando l'applicazione è uscita.
         public static bool Run()
         {
+            for (int i = started; i < behaviours.Count; i++) Call(behaviours[i], "Awake");
             while (started < behaviours.Count) Call(behaviours[started++], "Start");
             while (waiting.Count > 0 && !Application.quitting)
             {
