@@ -74,14 +74,12 @@ public class RMLauncher : MonoBehaviour
     IEnumerator DownloadLauncherVersion()
     {
         UnityWebRequest url = new UnityWebRequest(Download_Launch_Version, "GET");
-        DownloadHandlerFile path = new DownloadHandlerFile(Launcher_Path + "/VelraRix/RMLauncher/LauncherVersion.zip");
-        url.downloadHandler = path;
+        url.downloadHandler = new DownloadHandlerFile(Launcher_Path + "/VelraRix/RMLauncher/LauncherVersion.zip");
         yield return url.SendWebRequest();
         if (url.result == UnityWebRequest.Result.Success)
         {
             ZipFile.ExtractToDirectory(Launcher_Path + "/VelraRix/RMLauncher/LauncherVersion.zip",Launcher_Path + "/VelraRix/RMLauncher");
-            string Line = Launcher_Path + "/VelraRix/RMLauncher/VelraRix-main/LauncherVersion.txt";
-            ReadTextFile(Line);
+            ReadTextFile(Launcher_Path + "/VelraRix/RMLauncher/VelraRix-main/LauncherVersion.txt");
         }
     }   
     // legge il txt
@@ -126,8 +124,7 @@ public class RMLauncher : MonoBehaviour
             Directory.CreateDirectory(Launcher_Path + "/VelraRix/temp");
         }
         UnityWebRequest url = new UnityWebRequest(Download_new_Launcher, "GET");
-        DownloadHandlerFile path = new DownloadHandlerFile(Launcher_Path + "/VelraRix/temp/VelraRix-Test.zip");
-        url.downloadHandler = path;
+        url.downloadHandler = new DownloadHandlerFile(Launcher_Path + "/VelraRix/temp/VelraRix-Test.zip");
         New_Download = url;
         yield return url.SendWebRequest();
         if (New_Download.result == UnityWebRequest.Result.Success)
@@ -166,8 +163,7 @@ public class RMLauncher : MonoBehaviour
                     Directory.CreateDirectory(Launcher_Path + "/VelraRix/RMlauncher");
                 }
                 UnityWebRequest url = new UnityWebRequest(Download_new_Launcher, "GET");
-                DownloadHandlerFile path = new DownloadHandlerFile(Launcher_Path + "/VelraRix/RMLauncher/VelraRix-Test.zip");
-                url.downloadHandler = path;
+                url.downloadHandler = new DownloadHandlerFile(Launcher_Path + "/VelraRix/RMLauncher/VelraRix-Test.zip");
                 New_Download = url;
                 yield return url.SendWebRequest();
                 if (New_Download.result == UnityWebRequest.Result.Success)
