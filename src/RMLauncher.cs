@@ -73,10 +73,10 @@ public class RMLauncher : MonoBehaviour
     //Scarica La versione Github Version
     IEnumerator DownloadLauncherVersion()
     {
-        UnityWebRequest url = new UnityWebRequest(Download_Launch_Version, "GET");
-        url.downloadHandler = new DownloadHandlerFile(Launcher_Path + "/VelraRix/RMLauncher/LauncherVersion.zip");
-        yield return url.SendWebRequest();
-        if (url.result == UnityWebRequest.Result.Success)
+        UnityWebRequest request = new UnityWebRequest(Download_Launch_Version, "GET");
+        request.downloadHandler = new DownloadHandlerFile(Launcher_Path + "/VelraRix/RMLauncher/LauncherVersion.zip");
+        yield return request.SendWebRequest();
+        if (request.result == UnityWebRequest.Result.Success)
         {
             ZipFile.ExtractToDirectory(Launcher_Path + "/VelraRix/RMLauncher/LauncherVersion.zip",Launcher_Path + "/VelraRix/RMLauncher");
             ReadTextFile(Launcher_Path + "/VelraRix/RMLauncher/VelraRix-main/LauncherVersion.txt");
@@ -123,10 +123,10 @@ public class RMLauncher : MonoBehaviour
         {
             Directory.CreateDirectory(Launcher_Path + "/VelraRix/temp");
         }
-        UnityWebRequest url = new UnityWebRequest(Download_new_Launcher, "GET");
-        url.downloadHandler = new DownloadHandlerFile(Launcher_Path + "/VelraRix/temp/VelraRix-Test.zip");
-        New_Download = url;
-        yield return url.SendWebRequest();
+        UnityWebRequest request = new UnityWebRequest(Download_new_Launcher, "GET");
+        request.downloadHandler = new DownloadHandlerFile(Launcher_Path + "/VelraRix/temp/VelraRix-Test.zip");
+        New_Download = request;
+        yield return request.SendWebRequest();
         if (New_Download.result == UnityWebRequest.Result.Success)
         {
             ZipFile.ExtractToDirectory(Launcher_Path + "/VelraRix/temp/VelraRix-Test.zip",Launcher_Path + "/VelraRix/temp");
@@ -162,10 +162,10 @@ public class RMLauncher : MonoBehaviour
                 {
                     Directory.CreateDirectory(Launcher_Path + "/VelraRix/RMlauncher");
                 }
-                UnityWebRequest url = new UnityWebRequest(Download_new_Launcher, "GET");
-                url.downloadHandler = new DownloadHandlerFile(Launcher_Path + "/VelraRix/RMLauncher/VelraRix-Test.zip");
-                New_Download = url;
-                yield return url.SendWebRequest();
+                UnityWebRequest request = new UnityWebRequest(Download_new_Launcher, "GET");
+                request.downloadHandler = new DownloadHandlerFile(Launcher_Path + "/VelraRix/RMLauncher/VelraRix-Test.zip");
+                New_Download = request;
+                yield return request.SendWebRequest();
                 if (New_Download.result == UnityWebRequest.Result.Success)
                 {
                     ZipFile.ExtractToDirectory(Launcher_Path + "/VelraRix/RMLauncher/VelraRix-Test.zip",Launcher_Path + "/VelraRix/RMLauncher");
